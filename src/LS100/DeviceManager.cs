@@ -231,7 +231,7 @@ namespace Scanners.LS100
             int Reserved1,
             int Reserved2);
 
-        [DllImport("LSApi.dll")]
+        [DllImport("LSApi.dll", EntryPoint = "LSReadImagePiece")]
         private static extern short LSReadImage(
             int HWND,
             byte Type_com,
