@@ -54,7 +54,7 @@ static Image *newImage(int width, int height, int bits)
     image->width = width;
     image->height = height;
     image->bits = bits;
-    image->data = calloc((size_t)width * height * (bits == 24 ? 3 : 1) + 1, 1);
+    image->data = calloc((size_t)width * height * channels(image) + 1, 1);
     return image;
 }
 
@@ -158,7 +158,7 @@ static Image *readBmp(const char *path, int bits)
         int topDown = height < 0, stride = (width * 3 + 3) & ~3;
         unsigned char *row = malloc(stride);
         image = newImage(width, abs(height), 24);
-        for (int y = 0; y < image->height && image; y++)
+        for (int y = 0; image && y < image->height; y++)
         {
             unsigned char *p = pixel(image, 0, topDown ? y : image->height - 1 - y);
             if (fread(row, 1, stride, file) != (size_t)stride)
