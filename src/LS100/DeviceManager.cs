@@ -297,7 +297,7 @@ namespace Scanners.LS100
 
         public ReplyCode ConvertImageToBW(int HWND, ExecutionMode eMode, ConvertionAlgorithm method, int hwndImage, ref int bwImage)
         {
-            return (ReplyCode)LSConvertImageToBW(HWND, (short)method, hwndImage, ref bwImage, (short)0, 0);
+            return (ReplyCode)LSConvertImageToBW(HWND, (short)method, hwndImage, ref bwImage, 0, 0);
         }
 
         public ReplyCode ConvertImageToBWEx(int HWND, ExecutionMode eMode, ConvertionAlgorithm method, int hwndImage, ref int bwImage, short poloFilter, int reserved)
@@ -346,7 +346,7 @@ namespace Scanners.LS100
 
         public ReplyCode Open(int HWND, int hInst, ExecutionMode Mode, out short handle)
         {
-            return (ReplyCode)LSConnect(HWND,hInst,(short)100,out handle);
+            return (ReplyCode)LSConnect(HWND,hInst,100,out handle);
         }
 
         public ReplyCode PeriphStatus(int HWND, out byte senseKey, out byte sensorStatus)
@@ -374,7 +374,7 @@ namespace Scanners.LS100
 
         public ReplyCode ReadImage(int HWND, ExecutionMode eMode, ClearBlackOption bClear, SideImageOption iSide, uint nrDoc, ref int frontImage, ref int backImage, int reserved1, int reserved2)
         {
-            return (ReplyCode)LSReadImage(HWND, (byte)0, (byte)bClear, (byte)iSide, (short)2, nrDoc, ref frontImage, ref backImage, reserved1, reserved2);
+            return (ReplyCode)LSReadImage(HWND, 0, (byte)bClear, (byte)iSide, 2, nrDoc, ref frontImage, ref backImage, reserved1, reserved2);
         }
 
         public ReplyCode ReadImagePiece(int HWND, ExecutionMode eMode, SideImageOption iSide, uint nrDoc, short posX, short posY, short sizeW, short sizeH, ref int himage)
